@@ -120,8 +120,7 @@ class Program {
     }
 
     /// <summary>
-    /// Passed to every SetWindowPos call, so the move never changes Z-order or focus; declared
-    /// after its use, which static field order allows.
+    /// Passed to every SetWindowPos call, so the move never changes Z-order or focus.
     /// </summary>
     static uint flags = 0x0034;
 
